@@ -146,6 +146,128 @@ namespace MpegSpherical
         }
 
         /// <summary>
+        /// Writes the file to outputPath with box appended to the end of the video track's trak.
+        /// The trak and moov sizes grow by the box's length, and when mdat comes after moov every
+        /// stco / co64 chunk offset grows by the same amount. False when the file has no moov or
+        /// no video track.
+        /// </summary>
+        public bool insertVideoTrakBox(byte[] box, string outputPath)
+        {
+            fileOpen();
+            if (fileStream == null) return false;
+
+            try
+            {
+                int moovPosition = getBoxPosition("moov", 0);
+                if (moovPosition < 0)
+                {
+                    return false;
+                }
+
+                // getMovieTrakPos gives 0 when no video track is found, and a trak can never
+                // start at 0.
+                int trakPos = getMovieTrakPos(moovPosition + 8);
+                if (trakPos <= 0)
+                {
+                    return false;
+                }
+
+                byte[] moov = getBoxData(moovPosition).data;
+                if (moov == null)
+                {
+                    return false;
+                }
+
+                int trakOffset = trakPos - moovPosition;
+                int trakSize = BitConverter.ToInt32(getBytes(moov, trakOffset, 4).Reverse().ToArray(), 0);
+                byte[] trak = addBoxData(getBytes(moov, trakOffset, trakSize), box);
+
+                byte[] newMoov = getBytes(moov, 0, trakOffset)
+                    .Concat(trak)
+                    .Concat(getBytes(moov, trakOffset + trakSize, moov.Length - trakOffset - trakSize))
+                    .ToArray();
+                BitConverter.GetBytes(newMoov.Length).Reverse().ToArray().CopyTo(newMoov, 0);
+
+                // The media data moves only when it lies behind the grown moov.
+                int mdatPosition = getBoxPosition("mdat", 0);
+                if (mdatPosition > moovPosition)
+                {
+                    shiftChunkOffsets(newMoov, 8, newMoov.Length, box.Length);
+                }
+
+                using (var output = new FileStream(outputPath, FileMode.Create, FileAccess.Write))
+                {
+                    copy(output, 0, moovPosition);
+                    output.Write(newMoov, 0, newMoov.Length);
+                    copy(output, moovPosition + moov.Length, fileSize - moovPosition - moov.Length);
+                }
+                return true;
+            }
+            finally
+            {
+                fileStream.Close();
+            }
+        }
+
+        /// <summary>
+        /// Adds delta to every chunk offset of the stco and co64 boxes between start and end,
+        /// going down through the boxes that hold a sample table.
+        /// </summary>
+        private void shiftChunkOffsets(byte[] data, int start, int end, int delta)
+        {
+            int location = start;
+            while (location + 8 <= end)
+            {
+                int boxSize = BitConverter.ToInt32(getBytes(data, location, 4).Reverse().ToArray(), 0);
+                string boxType = Encoding.ASCII.GetString(data, location + 4, 4);
+                if (boxSize < 8 || boxSize > end - location)
+                {
+                    return;
+                }
+
+                if (boxType == "trak" || boxType == "mdia" || boxType == "minf" || boxType == "stbl")
+                {
+                    shiftChunkOffsets(data, location + 8, location + boxSize, delta);
+                }
+                else if (boxType == "stco" || boxType == "co64")
+                {
+                    // version/flags, entry count, then 4-byte (stco) or 8-byte (co64) offsets.
+                    int entrySize = boxType == "stco" ? 4 : 8;
+                    int count = BitConverter.ToInt32(getBytes(data, location + 12, 4).Reverse().ToArray(), 0);
+                    for (int i = 0; i < count; i++)
+                    {
+                        int entry = location + 16 + i * entrySize;
+                        byte[] offset = getBytes(data, entry, entrySize).Reverse().ToArray();
+                        byte[] shifted = entrySize == 4
+                            ? BitConverter.GetBytes((uint)(BitConverter.ToUInt32(offset, 0) + delta))
+                            : BitConverter.GetBytes(BitConverter.ToInt64(offset, 0) + delta);
+                        shifted.Reverse().ToArray().CopyTo(data, entry);
+                    }
+                }
+                location += boxSize;
+            }
+        }
+
+        /// <summary>
+        /// Copies length bytes of the input from offset to output.
+        /// </summary>
+        private void copy(Stream output, int offset, int length)
+        {
+            fileStream.Seek(offset, SeekOrigin.Begin);
+            byte[] buffer = new byte[81920];
+            while (length > 0)
+            {
+                int chunk = fileStream.Read(buffer, 0, Math.Min(buffer.Length, length));
+                if (chunk <= 0)
+                {
+                    break;
+                }
+                output.Write(buffer, 0, chunk);
+                length -= chunk;
+            }
+        }
+
+        /// <summary>
         /// 動画(ビデオ)のトラック位置を返す
         /// </summary>
         /// <param name="origin">検索開始位置</param>

@@ -11,10 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using QuaroTia.Common;
-using QuaroTia.Extensions.MicrosoftLink;
 using QuaroTia.Models.DataBase;
-using QuaroTia.Views.Localization;
-using Log360S.Logging;
 
 namespace QuaroTia.Player
 {
@@ -174,7 +171,7 @@ namespace QuaroTia.Player
             get { return getPanoramaAngle(); }
         }
 
-        MappingTableType _tableType = MappingTableType.Sphere;
+        MappingTableType _tableType = MappingTableType.Original;
         public override MappingTableType tableType
         {
             get { return _tableType; }
@@ -484,7 +481,7 @@ namespace QuaroTia.Player
             _timeLabelEnabled = drawTime;
 
             FileData fileData = _dataSource.GetFileDataAtIndex(0);
-            PlayerNative.DActionPlayerUpdateRenderSettings(_playerPtr, drawTitle, (drawSpeed && fileData.FileType == (byte)FileType.Video), drawTime, title);
+            PlayerNative.DActionPlayerUpdateRenderSettings(_playerPtr, drawTitle, (drawSpeed && fileData.FileType == (byte)FileType.Movie), drawTime, title);
         }
 
         public override void UpdateDisplayDateFormatSettings(DisplayDateFormatType type)
@@ -503,7 +500,7 @@ namespace QuaroTia.Player
         public override void restoreRenderSettings()
         {
             FileData fileData = _dataSource.GetFileDataAtIndex(0);
-            PlayerNative.DActionPlayerUpdateRenderSettings(_playerPtr, _titleLabelEnabled, (_speedLabelEnabled && fileData.FileType == (byte)FileType.Video), _timeLabelEnabled, null);
+            PlayerNative.DActionPlayerUpdateRenderSettings(_playerPtr, _titleLabelEnabled, (_speedLabelEnabled && fileData.FileType == (byte)FileType.Movie), _timeLabelEnabled, null);
         }
 
         //Process screenshot
@@ -544,7 +541,7 @@ namespace QuaroTia.Player
                 else speed = -1;
             }
 
-            return PlayerNative.DActionPlayerTakeScreenshot(_playerPtr, (long)hnsDuration, (uint)unFileIndex, _titleLabelEnabled, _timeLabelEnabled, (_speedLabelEnabled && fileData.FileType == (byte)FileType.Video), displayTitle, epoch, speed);
+            return PlayerNative.DActionPlayerTakeScreenshot(_playerPtr, (long)hnsDuration, (uint)unFileIndex, _titleLabelEnabled, _timeLabelEnabled, (_speedLabelEnabled && fileData.FileType == (byte)FileType.Movie), displayTitle, epoch, speed);
         }
         
         /// <summary>
@@ -573,7 +570,7 @@ namespace QuaroTia.Player
             // Milliseconds become 100-nanosecond units, for example 2000 becomes 20,000,000.
             long hnsPosition = _msCurrentPosition * 10000;
 
-            long result = PlayerNative.DActionPlayerScreenRecordingStartCapture(_playerPtr, (long)hnsPosition, _timeLabelEnabled, (_speedLabelEnabled && fileData.FileType == (byte)FileType.Video), _titleLabelEnabled, OutputWidth, OutputHeight);
+            long result = PlayerNative.DActionPlayerScreenRecordingStartCapture(_playerPtr, (long)hnsPosition, _timeLabelEnabled, (_speedLabelEnabled && fileData.FileType == (byte)FileType.Movie), _titleLabelEnabled, OutputWidth, OutputHeight);
             // A zero result means capture started. Only then does the status move to
             // InProgressRecording.
             if (result == 0)
@@ -930,10 +927,10 @@ namespace QuaroTia.Player
             // video. Every other extension marks an image.
             if (_currentFilePath == null || (_currentFilePath.CompareTo(filePath) != 0))
             {
-                FileType fileType = FileType.Image;
+                FileType fileType = FileType.Photo;
                 if (Path.GetExtension(filePath).ToLower().CompareTo(".mov") == 0)
                 {
-                    fileType = FileType.Video;
+                    fileType = FileType.Movie;
                 }
                 _currentFilePath = filePath;
                 _currentFileType = fileType;
@@ -1156,7 +1153,7 @@ namespace QuaroTia.Player
             {
                 //Move the recorded file aside in order to avoid collision with the next screen recording.
                 string filename = "tmp-" + System.IO.Path.GetFileName(outputFilePath);
-                string path = System.IO.Path.Combine(System.IO.Path.Combine(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "QuaroTia"), "tmp"), filename);
+                string path = System.IO.Path.Combine(FilePathUtil.GetTmpDirectoryPath(), filename);
                 File.Delete(path);
                 if (System.IO.File.Exists(outputFilePath))
                 {

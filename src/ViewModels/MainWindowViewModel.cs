@@ -23,6 +23,7 @@ using QuaroTia.Models.MediaInfo;
 using QuaroTia.ViewModels.UserControls;
 using QuaroTia.Player;
 using System.IO;
+using FileType = QuaroTia.Common.FileType;
 
 namespace QuaroTia.ViewModels
 {
@@ -690,7 +691,7 @@ namespace QuaroTia.ViewModels
 
             // Status changes that arrive before the shot is finished are ignored. Only Failed or a
             // completed shot continue on.
-            if (status == DActionPlayer.ScreenshotStatus.NoRequest
+            if (status == DActionPlayer.ScreenshotStatus.NoOperation
                 || status == DActionPlayer.ScreenshotStatus.InProgress)
             {
                 return;

@@ -151,7 +151,7 @@ namespace QuaroTia.Models.MediaInfo {
                 }
 
                 var fileData = new FileData();
-                fileData.FileType = (int)FileType.Movie;
+                fileData.FileType = (int)FileType.MOVIE;
                 fileData.MovieType = (int)movieType.Value;
 
                 var info = new MpegUtils(path);
@@ -270,9 +270,9 @@ namespace QuaroTia.Models.MediaInfo {
                     continue;
                 }
 
-                fileData.FileType = (int)FileType.Picture;
+                fileData.FileType = (int)FileType.PICTURE;
                 fileData.MovieType = (int)MovieType.Original;
-                fileData.RecType = (int)RecType.Unknown;
+                fileData.RecType = (int)RecType.NONE;
                 // These Value reads rely on the maker note branch having set RecType, RotateType
                 // and CameraMode together.
                 fileData.CameraMode = paraminfo.CameraMode.Value;

@@ -11,6 +11,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.TextFormatting;
+using FileType = QuaroTia.Player.FileType;
 // プレイヤー部
 namespace QuaroTia.Views.UserControls
 {

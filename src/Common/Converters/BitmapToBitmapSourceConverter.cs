@@ -1,0 +1,50 @@
+namespace QuaroTia.Common.Converters {
+    using System;
+    using System.Drawing;
+    using System.Drawing.Imaging;
+    using System.IO;
+    using System.Windows.Data;
+    using System.Windows.Media.Imaging;
+
+    /// <summary>
+    /// Bitmap(サムネイル)をBitmapSourceに変換
+    /// </summary>
+    class BitmapToBitmapSourceConverter : IValueConverter {
+        /// <summary>
+        /// 変換
+        /// </summary>
+        /// <param name="value">値</param>
+        /// <param name="targetType">変換するターゲット型</param>
+        /// <param name="parameter">パラメータ(未使用)</param>
+        /// <param name="culture">カルチャ情報(未使用)</param>
+        /// <returns>変換された値</returns>
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
+            var bitmap = value as Bitmap;
+            // A file without a thumbnail shows no image.
+            if (bitmap == null) {
+                return null;
+            }
+
+            // Imageをメモリ上に展開
+            using (var outputStream = new MemoryStream()) {
+                bitmap.Save(outputStream, ImageFormat.Png);
+                outputStream.Seek(0, SeekOrigin.Begin);
+                // OnLoad decodes the whole image now, so the frame still works after the using
+                // block disposes the stream.
+                return BitmapFrame.Create(outputStream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+            }
+        }
+        /// <summary>
+        /// 逆変換は不要(例外を投げる)
+        /// </summary>
+        /// <param name="value">値</param>
+        /// <param name="targetType">変換前の型</param>
+        /// <param name="parameter">パラメータ</param>
+        /// <param name="culture">カルチャ情報</param>
+        /// <exception cref="NotSupportedException"><para>逆変換なし</para></exception>
+        /// <returns>変換された値</returns>
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
+            throw new NotSupportedException();
+        }
+    }
+}
