@@ -3,9 +3,10 @@ using QuaroTia.Common;
 namespace QuaroTia.ViewModels
 {
     /// <summary>
-    /// SNSアップロード設定ダイアログのViewModel
+    /// SNSアップロード設定ダイアログのViewModel。The output size is chosen as for the panorama
+    /// export.
     /// </summary>
-    internal class SNSUploadWindowViewModel : ViewModelBase
+    internal class SNSUploadWindowViewModel : PanoramaExportWindowViewModel
     {
         #region Title プロパティ
 
@@ -45,42 +46,6 @@ namespace QuaroTia.ViewModels
                     this.RaisePropertyChanged("Description");
                 }
             }
-        }
-        #endregion
-
-
-        #region SNSSizeType プロパティ
-
-        SNSSizeType _SNSSizeType = SNSSizeType.SizeHD;
-        /// <summary>
-        /// アップロードするサイズ
-        /// </summary>
-        public SNSSizeType SNSSizeType
-        {
-            get { return this._SNSSizeType; }
-            set
-            {
-                if (this._SNSSizeType != value)
-                {
-                    this._SNSSizeType = value;
-                    this.RaisePropertyChanged("SNSSizeType");
-                    this.RaisePropertyChanged("IsSizeHD");
-                    this.RaisePropertyChanged("IsSize4K");
-                }
-            }
-        }
-
-        // The size radio buttons bind these; only the button being checked changes the size.
-        public bool IsSizeHD
-        {
-            get { return this.SNSSizeType == SNSSizeType.SizeHD; }
-            set { if (value) this.SNSSizeType = SNSSizeType.SizeHD; }
-        }
-
-        public bool IsSize4K
-        {
-            get { return this.SNSSizeType == SNSSizeType.Size4K; }
-            set { if (value) this.SNSSizeType = SNSSizeType.Size4K; }
         }
         #endregion
 

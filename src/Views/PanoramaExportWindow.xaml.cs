@@ -18,10 +18,5 @@ namespace QuaroTia.Views
         {
             DialogResult = true;
         }       // OK
-
-        private void CancelButton_Click(object sender, RoutedEventArgs e)
-        {
-            DialogResult = false;
-        }       // キャンセル
     }
 }
