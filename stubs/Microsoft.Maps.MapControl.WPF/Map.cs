@@ -47,10 +47,6 @@ namespace Microsoft.Maps.MapControl.WPF {
         private double north = 90, south = -90, east = 180, west = -180;
         private double baseZoom = 1, zoomLevel = 1;
 
-        static Map() {
-            DefaultStyleKeyProperty.OverrideMetadata(typeof(Map), new FrameworkPropertyMetadata(typeof(Map)));
-        }
-
         public Map() {
             root.Children.Add(layer);
             root.Children.Add(new Logo());

@@ -1,15 +1,13 @@
 namespace QuaroTia.Common.Converters {
     using System;
-    using System.Drawing;
-    using System.Drawing.Imaging;
     using System.IO;
     using System.Windows.Data;
     using System.Windows.Media.Imaging;
 
     /// <summary>
-    /// Bitmap(サムネイル)をBitmapSourceに変換
+    /// 画像ファイルのバイト列(サムネイル)をBitmapSourceに変換
     /// </summary>
-    class BitmapToBitmapSourceConverter : IValueConverter {
+    class ImageBytesToBitmapSourceConverter : IValueConverter {
         /// <summary>
         /// 変換
         /// </summary>
@@ -19,19 +17,16 @@ namespace QuaroTia.Common.Converters {
         /// <param name="culture">カルチャ情報(未使用)</param>
         /// <returns>変換された値</returns>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
-            var bitmap = value as Bitmap;
+            var bytes = value as byte[];
             // A file without a thumbnail shows no image.
-            if (bitmap == null) {
+            if (bytes == null) {
                 return null;
             }
 
-            // Imageをメモリ上に展開
-            using (var outputStream = new MemoryStream()) {
-                bitmap.Save(outputStream, ImageFormat.Png);
-                outputStream.Seek(0, SeekOrigin.Begin);
-                // OnLoad decodes the whole image now, so the frame still works after the using
-                // block disposes the stream.
-                return BitmapFrame.Create(outputStream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+            // The stored bytes are an encoded image, so WPF decodes them directly. OnLoad decodes
+            // the whole image now, so the frame still works after the stream is disposed.
+            using (var stream = new MemoryStream(bytes)) {
+                return BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
             }
         }
         /// <summary>
