@@ -323,9 +323,9 @@ namespace QuaroTia.Common.Actions
             UploadEventArgs args = (UploadEventArgs)((object)e);
             this.Dispatcher.InvokeAsync(() =>
             {
-                // A cancelled task closes the dialog with no message, because the user cancelled
-                // it.
-                if(args.exception is TaskCanceledException)
+                // A cancelled upload (TaskCanceledException derives from OperationCanceledException)
+                // closes the dialog with no message, because the user cancelled it.
+                if(args.exception is OperationCanceledException)
                 {
                     this.CloseProgressDialog();
                     return;

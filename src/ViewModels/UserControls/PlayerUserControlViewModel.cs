@@ -119,6 +119,7 @@ namespace QuaroTia.ViewModels.UserControls
                 }
 
                 this.RaisePropertyChanged("Player");
+                this.RaisePropertyChanged("HasPlayer");
                 this.RaisePropertyChanged("IsPlaying");
                 this.RaisePropertyChanged("IsRecording");
                 this.RaisePropertyChanged("CurrentPosition");
@@ -154,6 +155,14 @@ namespace QuaroTia.ViewModels.UserControls
 
 
         #region プレイヤーの状態
+
+        /// <summary>
+        /// プレイヤーが設定されているかどうか(シークバーはこの間だけ有効)
+        /// </summary>
+        public bool HasPlayer
+        {
+            get { return this.Player != null; }
+        }
 
         /// <summary>
         /// 再生中かどうか
@@ -569,9 +578,13 @@ namespace QuaroTia.ViewModels.UserControls
                 {
                     _OnStopRecordingClicked = new DelegateCommand(() =>
                     {
-                        // Stopping starts the encoding; its progress and result are reported
-                        // through screenRecordingStatus, which MainWindowViewModel handles.
-                        this.Player?.stopRecording();
+                        // Only a running recording is stopped. Stopping starts the encoding; its
+                        // progress and result are reported through screenRecordingStatus, which
+                        // MainWindowViewModel handles.
+                        if (this.Player?.screenRecordingStatus == DActionPlayer.ScreenRecordingStatus.InProgressRecording)
+                        {
+                            this.Player.stopRecording();
+                        }
                     });
                 }
                 return _OnStopRecordingClicked;

@@ -40,6 +40,8 @@ namespace QuaroTia.Views.UserControls
             // Loaded guarantees the control sits in a window, so ParentWindow is not null here.
             ParentWindow.Closing += ParentWindow_Closing;
             this.GetThumb(SeekBar);
+            // The thumb follows the ThumbOpacity resource, which recording changes.
+            _thumb?.SetResourceReference(OpacityProperty, "ThumbOpacity");
         }       // LOAD
 
         private void FixImageSize()
@@ -170,7 +172,8 @@ namespace QuaroTia.Views.UserControls
             OnRecordingChanged(sender);
         }
         /// <summary>
-        /// Scrubbing relies on the view model's Player having been set when the file was opened.
+        /// The seek bar is enabled only while the view model has a Player, so scrubbing always has
+        /// one.
         /// </summary>
         private void Thumb_DragStarted(object sender, RoutedEventArgs e)
         {
