@@ -48,10 +48,10 @@ namespace QuaroTia
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             string filepath = "";
-            // The value after "/path" is taken. A later "/path" overrides an earlier one, and
-            // surrounding double quotes are stripped.
+            // The value after "/path" is taken. A later "/path" overrides an earlier one, a last
+            // "/path" with no value is ignored, and surrounding double quotes are stripped.
             for (var i = 0; i != e.Args.Length; ++i) {
-                if (e.Args[i] == "/path") {
+                if (e.Args[i] == "/path" && i + 1 < e.Args.Length) {
                     filepath = e.Args[i + 1].Trim(new Char[] { '"' });
                 }
             }
@@ -78,8 +78,9 @@ namespace QuaroTia
         /// </summary>
         bool IsDactionConnected()
         {
-            var searcher = new ManagementObjectSearcher("select * from win32_usbhub");
-            foreach (ManagementBaseObject obj in searcher.Get())
+            using var searcher = new ManagementObjectSearcher("select * from win32_usbhub");
+            using var hubs = searcher.Get();
+            foreach (ManagementBaseObject obj in hubs)
             {
                 var deviceID = ((ManagementObject)obj)["deviceid"] as string;
                 if (deviceID != null)

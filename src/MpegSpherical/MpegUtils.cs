@@ -11,7 +11,7 @@ namespace MpegSpherical
     {
         public string filePath;
         private FileStream fileStream;
-        private int fileSize;
+        private long fileSize;
 
 
         public MpegUtils(string Path)
@@ -164,7 +164,7 @@ namespace MpegSpherical
                     return false;
                 }
 
-                // getMovieTrakPos gives 0 when no video track is found, and a trak can never
+                // getMovieTrakPos gives -1 when no video track is found, and a trak can never
                 // start at 0.
                 int trakPos = getMovieTrakPos(moovPosition + 8);
                 if (trakPos <= 0)
@@ -251,13 +251,13 @@ namespace MpegSpherical
         /// <summary>
         /// Copies length bytes of the input from offset to output.
         /// </summary>
-        private void copy(Stream output, int offset, int length)
+        private void copy(Stream output, int offset, long length)
         {
             fileStream.Seek(offset, SeekOrigin.Begin);
             byte[] buffer = new byte[81920];
             while (length > 0)
             {
-                int chunk = fileStream.Read(buffer, 0, Math.Min(buffer.Length, length));
+                int chunk = fileStream.Read(buffer, 0, (int)Math.Min(buffer.Length, length));
                 if (chunk <= 0)
                 {
                     break;
@@ -308,7 +308,7 @@ namespace MpegSpherical
                 origin = trakPos + trakSize;
             }
 
-            return 0;
+            return -1;
         }
 
         /// <summary>
@@ -469,11 +469,9 @@ namespace MpegSpherical
             // An empty or missing thumbnail yields null instead of an exception from Bitmap.
             if (Image_Bytes == null || Image_Bytes.Length == 0) return null;
 
-            using (MemoryStream ms = new MemoryStream(Image_Bytes))
-            {
-                image = new Bitmap(ms);
-                ms.Close();
-            }
+            // GDI+ reads the stream for the bitmap's whole life, so the stream stays open.
+            MemoryStream ms = new MemoryStream(Image_Bytes);
+            image = new Bitmap(ms);
             return image;
         }
 
@@ -486,7 +484,7 @@ namespace MpegSpherical
             try
             {
                 fileStream = new FileStream(this.filePath, FileMode.Open, FileAccess.Read);
-                fileSize = (int)fileStream.Length;
+                fileSize = fileStream.Length;
             }
             catch
             {

@@ -57,7 +57,7 @@ namespace QuaroTia.Player
 #region "Override property"
         public override IntPtr glWindowHandle
         {
-            get { return IntPtr.Zero; }
+            get { return _glWindowHandle; }
         }
         public override IntPtr playerHandle
         {
@@ -507,7 +507,8 @@ namespace QuaroTia.Player
         public override bool takeScreenshot(bool drawTitle, bool drawTime, bool drawSpeed)
         {
             // Only one screenshot may run at a time. The status returns to NoOperation in
-            // ScreenshotCompletedCallback, so a second request before completion returns false.
+            // ScreenshotCompletedCallback, or below when the native call refuses the request, so
+            // a second request before completion returns false.
             if (screenshotStatus != ScreenshotStatus.NoOperation)
             {
                 return false;
@@ -541,7 +542,14 @@ namespace QuaroTia.Player
                 else speed = -1;
             }
 
-            return PlayerNative.DActionPlayerTakeScreenshot(_playerPtr, (long)hnsDuration, (uint)unFileIndex, _titleLabelEnabled, _timeLabelEnabled, (_speedLabelEnabled && fileData.FileType == (byte)FileType.Movie), displayTitle, epoch, speed);
+            bool result = PlayerNative.DActionPlayerTakeScreenshot(_playerPtr, (long)hnsDuration, (uint)unFileIndex, _titleLabelEnabled, _timeLabelEnabled, (_speedLabelEnabled && fileData.FileType == (byte)FileType.Movie), displayTitle, epoch, speed);
+            if (!result)
+            {
+                // A refused request gets no completion callback, so the failure is published here.
+                screenshotStatus = ScreenshotStatus.Failed;
+                screenshotStatus = ScreenshotStatus.NoOperation;
+            }
+            return result;
         }
         
         /// <summary>
@@ -795,8 +803,8 @@ namespace QuaroTia.Player
         {
             // Casting to Int16 keeps coordinates signed, so positions left of or above the window
             // stay negative while the mouse is captured.
-            _mousePosX = (Int16)(lParam.ToInt32() & 0xffff);
-            _mousePosY = (Int16)((lParam.ToInt32() >> 16) & 0xffff);
+            _mousePosX = (Int16)(lParam.ToInt64() & 0xffff);
+            _mousePosY = (Int16)((lParam.ToInt64() >> 16) & 0xffff);
             _mouseDown = true;
 
             PlayerNative.DActionPlayerDragStart(_playerPtr, _mousePosX, _mousePosY);
@@ -805,8 +813,8 @@ namespace QuaroTia.Player
         {
             if (_mouseDown == false) { return; }
 
-            int cx = (Int16)(lParam.ToInt32() & 0xffff);
-            int cy = (Int16)((lParam.ToInt32() >> 16) & 0xffff);
+            int cx = (Int16)(lParam.ToInt64() & 0xffff);
+            int cy = (Int16)((lParam.ToInt64() >> 16) & 0xffff);
 
             // The drag is sent as a delta from the previous point together with the absolute
             // point. The stored point then advances, so each move reports only its own step.
@@ -825,9 +833,9 @@ namespace QuaroTia.Player
 
         private bool OnMouseWheel(IntPtr wParam)
         {
-            // The high word of wParam is the signed wheel delta. A positive value passes true to
-            // the zoom call.
-            int dw = (wParam.ToInt32() >> 16);
+            // The high word of the low 32 bits of wParam is the signed wheel delta. A positive
+            // value passes true to the zoom call.
+            int dw = ((int)wParam.ToInt64() >> 16);
             if (CursorPositionInside())
             {
                 bool Out = (dw > 0);

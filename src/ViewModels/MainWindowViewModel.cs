@@ -1435,7 +1435,7 @@ namespace QuaroTia.ViewModels
         {
             OnDisplayDateFormatChanged?.Invoke(this, new EventArgs());
             //日付書式が変更された時は強制的にリストを更新する
-            this.Files = new ObservableCollection<FileData>(this._AllFiles);
+            this.Files = this._AllFiles == null ? null : new ObservableCollection<FileData>(this._AllFiles);
         }
 
         // 表示速度変更

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using QuaroTia.Common;
 using QuaroTia.Models.MediaInfo;
 using QuaroTia.Models.Repository;
@@ -112,7 +114,8 @@ namespace QuaroTia.Tests
         }
     }
 
-    /// <summary>Issue 10: when the stored YouTube sign-in counts as valid, and when Init drops it.</summary>
+    /// <summary>Issue 10: when the stored YouTube sign-in counts as valid, when Init drops it, and
+    /// how an upload with it ends.</summary>
     public class YouTubeSignInTests : IDisposable
     {
         static readonly string TokenFolder = Path.Combine(
@@ -170,6 +173,39 @@ namespace QuaroTia.Tests
             UserSettings.SetYoutubeRefreshIssued(default(DateTime));
             Assert.False(YouTubeUpLoader.IsYoutubeAccountExpired());
             Assert.False(YouTubeUpLoader.IsYoutubeRefreshExpired());
+        }
+
+        /// <summary>Uploads with a stored token that needs no sign-in; gives the exception that
+        /// UploadFailed reports.</summary>
+        static async Task<Exception> Upload(string path)
+        {
+            Directory.CreateDirectory(TokenFolder);
+            File.WriteAllText(Path.Combine(TokenFolder, "Google.Apis.Auth.OAuth2.Responses.TokenResponse-user"),
+                "{\"access_token\":\"a\",\"refresh_token\":\"r\",\"expires_in\":3600,\"IssuedUtc\":\"" + DateTime.UtcNow.ToString("o") + "\"}");
+            var failed = new TaskCompletionSource<Exception>();
+            var uploader = new YouTubeUpLoader();
+            uploader.UploadFailed += (sender, e) => failed.TrySetResult(((UploadEventArgs)e).exception);
+            uploader.UploadCompleted += (sender, e) => failed.TrySetResult(null);
+            uploader.upload(new SNSUpLoader.UploadPrams { filePath = path, title = "Trip" }, CancellationToken.None);
+            Assert.Same(failed.Task, await Task.WhenAny(failed.Task, Task.Delay(TimeSpan.FromSeconds(60))));
+            return failed.Task.Result;
+        }
+
+        [Fact]
+        public async Task Upload_reports_a_missing_file_and_reads_one_held_open_by_another_program()
+        {
+            using (var rec = new Recordings())
+            {
+                Assert.IsType<FileNotFoundException>(await Upload(Path.Combine(rec.Folder, "missing.MOV")));
+
+                // Another program reading the file lets it be read; the upload then fails on the
+                // network or the made-up token, not on opening the file.
+                var path = rec.Write("00000001.MOV", Mov(null));
+                using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    Assert.IsNotType<IOException>(await Upload(path));
+                }
+            }
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -43,6 +44,7 @@ namespace QuaroTia.Tests
                 rec.Write("00000004.JPG", Recordings.ExifJpeg(Recordings.MakerNote(8, 3, Stitch)));
                 var noMakerNote = rec.Write("00000005.JPG", Recordings.ExifJpeg(null));
                 rec.Write("s0000006.MOV", parking);
+                var corrupt = rec.Write("00000007.JPG", "not a picture");
 
                 List<string> errorMessages;
                 var loaded = FileLoader.Load(rec.Folder, out errorMessages, CancellationToken.None);
@@ -50,9 +52,10 @@ namespace QuaroTia.Tests
                 Assert.True(DBManager.InsertFiles(loaded, CancellationToken.None));
                 var files = DBManager.FindFiles(-1, -1, -1).OrderBy(f => f.FileName).ToList();
 
-                Assert.True(errorMessages.Count == 2, string.Join("\n", errorMessages));
+                Assert.True(errorMessages.Count == 3, string.Join("\n", errorMessages));
                 Assert.Contains(noTags, errorMessages[0]);
-                Assert.Contains(noMakerNote, errorMessages[1]);
+                Assert.Contains(errorMessages, message => message.Contains(noMakerNote));
+                Assert.Contains(errorMessages, message => message.Contains(corrupt));
                 Assert.Equal(new[] { "00000001.MOV", "00000002.MOV", "00000004.JPG", "s0000006.MOV" }, files.Select(f => f.FileName));
 
                 var m = files[0];
@@ -92,6 +95,20 @@ namespace QuaroTia.Tests
                 Assert.Equal(35.51, north.Lat.Value, 4);
                 Assert.Equal(139.75, north.Lon.Value, 4);
                 Assert.Equal(Utc(2, 40, 2.5).ToLocalTime(), north.TimeStamp);
+
+                // The LOG's dot decimals read the same under a culture with a decimal comma.
+                var culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    var again = FileLoader.Load(rec.Folder, out errorMessages, CancellationToken.None).First(f => f.FileName == "00000001.MOV");
+                    var first = loaded.First(f => f.FileName == "00000001.MOV");
+                    Assert.Equal(first.Locations.Select(l => (l.Lat, l.Lon, l.Speed, l.TimeStamp)), again.Locations.Select(l => (l.Lat, l.Lon, l.Speed, l.TimeStamp)));
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
 
                 var p = files[1];
                 Assert.Equal((int)RecType.GENERAL, p.RecType);
@@ -205,6 +222,23 @@ namespace QuaroTia.Tests
                     Assert.Equal(0, mpeg.GetFrameSize());
                     Assert.Equal(-1, mpeg.parseTags().recKind);
                 }
+            }
+        }
+
+        [Fact]
+        public void Load_reads_a_recording_larger_than_2_GB()
+        {
+            using (var rec = new Recordings())
+            {
+                var path = rec.Write("00000001.MOV", Recordings.Mov(Recordings.Tags(1500000000, 1, 2, 6, true, Stitch, Recordings.Jpeg(320, 160))));
+                // A sparse tail takes no disk space.
+                using (var file = new FileStream(path, FileMode.Open)) file.SetLength(2500000000L);
+
+                List<string> errorMessages;
+                var movie = Assert.Single(FileLoader.Load(rec.Folder, out errorMessages, CancellationToken.None));
+                Assert.Equal((int)RecType.CRASH, movie.RecType);
+                Assert.Equal(12000, movie.PlaybackDurationMillis);
+                Assert.Equal(2880, movie.Resolution);
             }
         }
 

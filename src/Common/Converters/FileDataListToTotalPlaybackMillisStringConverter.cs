@@ -48,10 +48,10 @@ namespace QuaroTia.Common.Converters {
                 return ResourceUtil.GetLanguagesResource("DefaultTimeString");
             }
 
-            // For example, 3,723,000 ms becomes 01:02:03. The "hh" format wraps at 24 hours, so
-            // the day part is not shown.
+            // For example, 3,723,000 ms becomes 01:02:03. The hours are counted in full, so 25
+            // hours become 25:00:00 rather than wrapping at a day.
             TimeSpan sumPlaybackSpan = new TimeSpan(totalPlaybackMillisOfMoved.Value * TimeSpan.TicksPerMillisecond);
-            return sumPlaybackSpan.ToString(@"hh\:mm\:ss");
+            return ((long)sumPlaybackSpan.TotalHours).ToString("00") + sumPlaybackSpan.ToString(@"\:mm\:ss");
         }
 
         /// <summary>

@@ -194,12 +194,20 @@ namespace QuaroTia.Models.DataBase
                 {
                     connection.Open();
 
+                    using (var command = connection.CreateCommand())
+                    {
+                        // Activate foreign key, outside the transaction where the pragma has no
+                        // effect, so that deleting a file also deletes its locations.
+                        command.CommandText = EnableForeignKeyCommand;
+                        command.ExecuteNonQuery();
+                    }
+
                     using (var transaction = connection.BeginTransaction())
                     using (var command = connection.CreateCommand())
                     {
                         // One command object is shared by every statement in the callback, so each
-                        // helper overwrites CommandText and keeps adding parameters to the same
-                        // collection.
+                        // helper overwrites CommandText and clears the parameters of the one
+                        // before.
                         result = func(command);
 
                         if (result)
@@ -356,9 +364,9 @@ namespace QuaroTia.Models.DataBase
             var result = false;
 
             command.CommandText = InsertFilesCommand;
-            // Parameter names omit '@' and still match the @-prefixed names in the SQL. A name
-            // already present from an earlier row in the same batch is added again, and the value
-            // set by name below goes to a matching entry.
+            // Parameter names omit '@' and still match the @-prefixed names in the SQL. The
+            // parameters of an earlier row in the same batch are cleared first.
+            command.Parameters.Clear();
             command.Parameters.Add(FilesColumnFileType, DbType.Int32);
             command.Parameters.Add(FilesColumnMovieType, DbType.Int32);
             command.Parameters.Add(FilesColumnRecType, DbType.Int32);
@@ -450,6 +458,7 @@ namespace QuaroTia.Models.DataBase
         public static bool DeleteFile(SQLiteCommand command, int id)
         {
             command.CommandText = DeleteFilesCommand;
+            command.Parameters.Clear();
             command.Parameters.Add(CommonId, DbType.Int32);
 
             command.Parameters[CommonId].Value = id;
@@ -529,6 +538,7 @@ namespace QuaroTia.Models.DataBase
             var result = false;
 
             command.CommandText = InsertLocationsCommand;
+            command.Parameters.Clear();
             command.Parameters.Add(LocationsColumnFileId, DbType.Int32);
             command.Parameters.Add(LocationsColumnLat, DbType.Double);
             command.Parameters.Add(LocationsColumnLon, DbType.Double);
@@ -672,10 +682,9 @@ namespace QuaroTia.Models.DataBase
                 }
 
                 System.Drawing.Bitmap bitmap = null;
-                using (MemoryStream m = new MemoryStream(ThumbBin))
-                {
-                    bitmap = new System.Drawing.Bitmap(m);
-                }
+                // GDI+ reads the stream for the bitmap's whole life, so the stream stays open.
+                MemoryStream m = new MemoryStream(ThumbBin);
+                bitmap = new System.Drawing.Bitmap(m);
 
                 return bitmap;
             }
@@ -724,9 +733,9 @@ namespace QuaroTia.Models.DataBase
                     parameters[i] = BitConverter.ToSingle(StitchParametersBin, i * 4);
                 }
 
-                // A leading NaN marks "no stitch parameters", so the getter returns null. A blob
-                // shorter than 4 bytes gives an empty array, and indexing element 0 then throws.
-                if (float.IsNaN(parameters[0]))
+                // A leading NaN, or a blob shorter than 4 bytes, marks "no stitch parameters", so
+                // the getter returns null.
+                if (parameters.Length == 0 || float.IsNaN(parameters[0]))
                 {
                     return null;
                 }

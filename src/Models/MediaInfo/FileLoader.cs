@@ -94,9 +94,9 @@ namespace QuaroTia.Models.MediaInfo {
             try {
                 var tempStrList = GetFilesRecursively(path);
                 /* VIDEOファイルと、LOGファイルを振り分ける。 */
-                var movFileNames = tempStrList.Where(x => Path.GetFileName(x).EndsWith(MovExtention)).OrderBy(x => x).Select(x => x).ToList();
-                var logFilePaths = tempStrList.Where(x => Path.GetFileName(x).EndsWith(LogExtention)).ToList();
-                var jpgFileNames = tempStrList.Where(x => Path.GetFileName(x).EndsWith(JpgExtention)).ToList();
+                var movFileNames = tempStrList.Where(x => Path.GetFileName(x).EndsWith(MovExtention, StringComparison.OrdinalIgnoreCase)).OrderBy(x => x).Select(x => x).ToList();
+                var logFilePaths = tempStrList.Where(x => Path.GetFileName(x).EndsWith(LogExtention, StringComparison.OrdinalIgnoreCase)).ToList();
+                var jpgFileNames = tempStrList.Where(x => Path.GetFileName(x).EndsWith(JpgExtention, StringComparison.OrdinalIgnoreCase)).ToList();
 
                 if (cToken != null) {
                     (cToken as CancellationToken?).Value.ThrowIfCancellationRequested();
@@ -263,7 +263,15 @@ namespace QuaroTia.Models.MediaInfo {
 
             foreach (var path in paths) {
                 var fileData = new FileData();
-                var paraminfo = GetExifFromPath(path);
+                ExifInfo paraminfo;
+                try {
+                    paraminfo = GetExifFromPath(path);
+                }
+                catch (Exception) {
+                    // A picture that cannot be read is reported and skipped like one without Exif.
+                    errorMessages.Add(String.Format(Languages.ErrorMessageExifNotFound, path));
+                    continue;
+                }
                 /*　フロントビデオ・オリジナル動画のExif情報が無いものは、スキップするする。 */
                 if (paraminfo.RecType == null || paraminfo.RecType != 0) {
                     errorMessages.Add(String.Format(Languages.ErrorMessageExifNotFound, path));
@@ -300,8 +308,9 @@ namespace QuaroTia.Models.MediaInfo {
                 // 動画の再生時間
                 fileData.PlaybackDurationMillis = null;
 
+                Bitmap image = null;
                 try {
-                    var image = new Bitmap(path);
+                    image = new Bitmap(path);
                     var thumb = ResizeImageThumbnail(image, Settings.Default.ThumbnailSize, MovieType.Original, (CameraMode)fileData.CameraMode, (RotateType)fileData.RotateType);
                     fileData.Thumb = thumb;
 
@@ -318,6 +327,7 @@ namespace QuaroTia.Models.MediaInfo {
                     }
                 }
                 catch (Exception) {
+                    image?.Dispose();
                 }
 
                 var locdata = new LocationData();
@@ -537,7 +547,7 @@ namespace QuaroTia.Models.MediaInfo {
                     else if ((int)item.Id == (int)ExifPropertyTagId.MakerNote) {
                         // Maker note values are read at fixed byte offsets in the machine's byte
                         // order; a maker note shorter than 254 bytes throws, and the picture is
-                        // then not loaded.
+                        // then reported and not loaded.
                         var extCameraMode = BitConverter.ToInt16(item.Value, 14);
                         int recType = BitConverter.ToInt32(item.Value, 22);
                         exif.RecType = recType;
@@ -739,7 +749,7 @@ namespace QuaroTia.Models.MediaInfo {
                             string lonRef = kvstr[6];
                             locdata.Lon = GetLocationDegreeFromRMCFormattedString(lonNum, LocationReversalStringLon.Equals(lonRef));
                             double speed;
-                            if (double.TryParse(kvstr[7], out speed)) {
+                            if (double.TryParse(kvstr[7], NumberStyles.Float, CultureInfo.InvariantCulture, out speed)) {
                                 locdata.Speed = speed;
                             }
                             else {
@@ -755,7 +765,7 @@ namespace QuaroTia.Models.MediaInfo {
 
         private static double? GetLocationDegreeFromRMCFormattedString(string str, bool reversal) {
             double positionValue;
-            if (double.TryParse(str, out positionValue)) {
+            if (double.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out positionValue)) {
                 double value = 0;
                 // The value is in ddmm.mmmm form; for example, 3530.60 gives 35 + 30.60/60 = 35.51
                 // degrees.
@@ -770,7 +780,7 @@ namespace QuaroTia.Models.MediaInfo {
         private static DateTime? GetTimeStampFromRMCFormattedString(string dateStr, string timeStr) {
             DateTime result;
             double dateval = 0;
-            if (double.TryParse(dateStr, out dateval)) {
+            if (double.TryParse(dateStr, NumberStyles.Float, CultureInfo.InvariantCulture, out dateval)) {
                 // Unlike its name, 'year' holds the first two digits of the ddmmyy value, which
                 // are the day, while 'day' holds the last two plus 2000, giving the year; so
                 // 010617 becomes 1 June 2017.
@@ -783,7 +793,7 @@ namespace QuaroTia.Models.MediaInfo {
                 return null;
             }
             double timeval = 0;
-            if (double.TryParse(timeStr, out timeval)) {
+            if (double.TryParse(timeStr, NumberStyles.Float, CultureInfo.InvariantCulture, out timeval)) {
                 // hhmmss.ss is split by place value; for example, 123456.5 gives 12:34:56.5 UTC.
                 int hour = (int)Math.Floor(timeval / 10000);
                 int min = (int)Math.Floor((timeval - hour * 10000) / 100);

@@ -123,7 +123,8 @@ namespace QuaroTia.Models.MediaInfo
             {
                 // runUploadYouTube is async void, so only exceptions raised before its first await
                 // can reach this catch. Later results arrive through the ProgressChanged and
-                // ResponseReceived handlers, and this method returns true either way.
+                // ResponseReceived handlers or its own catch, and this method returns true either
+                // way.
                 runUploadYouTube(cToken);
             }
             catch (AggregateException e)
@@ -167,7 +168,7 @@ namespace QuaroTia.Models.MediaInfo
                 video.Status.PrivacyStatus = privacy;
 
                 //動画をアップロードする
-                using (fileStream = new FileStream(filePath, FileMode.Open))
+                using (fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                 {
                     // "snippet,status" names the parts sent with the request and must cover every
                     // part filled in above.
@@ -180,10 +181,13 @@ namespace QuaroTia.Models.MediaInfo
                     await videosInsertRequest.UploadAsync(cToken);
                 }
             }
-            catch (TaskCanceledException t)
+            catch (Exception t)
             {
+                // Sign-in, file and cancellation errors end here; the listeners learn of them as a
+                // failed upload.
                 UploadEventArgs args = new UploadEventArgs();
                 args.exception = t;
+                OnUploadFailed(args);
             }
         }
 

@@ -35,6 +35,8 @@ namespace QuaroTia.Views.UserControls
             // The map stays hidden until a route, a fitted view or a marker makes it visible
             // again.
             browser.Visibility = Visibility.Hidden;
+            if (e.OldValue is MapUserControlViewModel oldVm)
+                oldVm.PropertyChanged -= Vm_PropertyChanged;
             if (!(DataContext is MapUserControlViewModel vm))
                 return;
             vm.PropertyChanged += Vm_PropertyChanged;
@@ -63,6 +65,8 @@ namespace QuaroTia.Views.UserControls
                 LocationData locationData = fileData.Locations.First();
                 if (locationData != null && locationData.Lat.HasValue && locationData.Lon.HasValue)
                     SetMarker(new Microsoft.Maps.MapControl.WPF.Location(locationData.Lat.Value, locationData.Lon.Value));
+                else
+                    SetMarker(null);
             }
             else
                 SetMarker(null);

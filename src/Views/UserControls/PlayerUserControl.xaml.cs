@@ -38,6 +38,8 @@ namespace QuaroTia.Views.UserControls
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Loaded guarantees the control sits in a window, so ParentWindow is not null here.
+            // Loaded fires again after a reload, so the handler is removed before it is added.
+            ParentWindow.Closing -= ParentWindow_Closing;
             ParentWindow.Closing += ParentWindow_Closing;
             this.GetThumb(SeekBar);
             // The thumb follows the ThumbOpacity resource, which recording changes.
@@ -92,11 +94,11 @@ namespace QuaroTia.Views.UserControls
 
         private void ParentWindow_Closing(object sender, CancelEventArgs e)
         {
-            // Finalizes only if no earlier handler cancelled the close. Setting Player to null
-            // makes later size and context events do nothing.
+            // Finalizes only if no earlier handler cancelled the close and a player was created.
+            // Setting Player to null makes later size and context events do nothing.
             if (!e.Cancel)
             {
-                Player.finalize();
+                Player?.finalize();
                 Player = null;
             }
         }       // プレイヤー 消去
@@ -111,6 +113,8 @@ namespace QuaroTia.Views.UserControls
 
         private void UserControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (e.OldValue is PlayerUserControlViewModel oldVm)
+                oldVm.PropertyChanged -= Vm_PropertyChanged;
             if (Player == null)
                 return;
             // Resets before checking the view model, so the previous file is cleared even if the
