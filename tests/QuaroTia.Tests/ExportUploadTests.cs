@@ -14,7 +14,7 @@ using static QuaroTia.Tests.Recordings;
 
 namespace QuaroTia.Tests
 {
-    /// <summary>Issue 10: the spherical metadata written before an export or upload.</summary>
+    /// <summary>The spherical metadata written before an export or upload.</summary>
     public class ExportTests
     {
         static readonly byte[] Media = Ascii("AUDIO-0123VIDEO-4567");
@@ -114,8 +114,8 @@ namespace QuaroTia.Tests
         }
     }
 
-    /// <summary>Issue 10: when the stored YouTube sign-in counts as valid, when Init drops it, and
-    /// how an upload with it ends.</summary>
+    /// <summary>When the stored YouTube sign-in counts as valid, when Init drops it, and how an
+    /// upload with it ends.</summary>
     public class YouTubeSignInTests : IDisposable
     {
         static readonly string TokenFolder = Path.Combine(

@@ -14,8 +14,8 @@ using Xunit;
 
 namespace QuaroTia.Tests
 {
-    /// <summary>Issue 11: opening a folder fills the catalogue, which the categories filter and
-    /// from which files are deleted.</summary>
+    /// <summary>Opening a folder fills the catalogue, which the categories filter and from which
+    /// files are deleted.</summary>
     public class OpenFolderTests
     {
         static readonly float[] Stitch = Enumerable.Range(1, 20).Select(i => i * 0.5f).ToArray();
