@@ -26,7 +26,7 @@ namespace QuaroTia.Views.UserControls
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // Moves the map's logo to the right edge and lifts it 55 units off the bottom.
-            Logo logo = (Logo)CommonUtil.FindDescendantObject<Logo>(browser, 1)[0];
+            Logo logo = CommonUtil.FindDescendantObject<Logo>(browser, 1)[0];
             logo.HorizontalAlignment = HorizontalAlignment.Right;
             logo.Margin = new Thickness(0.0, 0.0, 0.0, 55.0);
         }       // 地図のバージョン表記
@@ -104,17 +104,10 @@ namespace QuaroTia.Views.UserControls
                     if (locations.Count == 1)
                     {
                         LocationData locationData = locations.ElementAt(0);
-                        double? lat = locationData.Lat;
-                        double num = 0.0;
-                        if ((lat.GetValueOrDefault() == num) && lat.HasValue)
+                        if (locationData.Lat == 0.0 && locationData.Lon == 0.0)
                         {
-                            lat = locationData.Lon;
-                            num = 0.0;
-                            if ((lat.GetValueOrDefault() == num) && lat.HasValue)
-                            {
-                                SetMarker(null);
-                                return;
-                            }
+                            SetMarker(null);
+                            return;
                         }
                     }
                     LocationData locData = locations[0];
@@ -126,10 +119,10 @@ namespace QuaroTia.Views.UserControls
                     // timestamp, the first location is kept.
                     foreach (LocationData locationData in locations)
                     {
-                        int num = dt.CompareTo(locationData.TimeStamp.Value);
-                        if (num >= 0)
+                        int comparison = dt.CompareTo(locationData.TimeStamp.Value);
+                        if (comparison >= 0)
                             locData = locationData;
-                        else if (num < 0)
+                        else if (comparison < 0)
                             break;
                     }
                     if (locData.Lat.HasValue && locData.Lon.HasValue)
@@ -143,9 +136,9 @@ namespace QuaroTia.Views.UserControls
         {
             string propertyName = e.PropertyName;
             // Names are matched exactly, in lower camel case; any other property is ignored.
-            if (!(propertyName == "fileData"))
+            if (propertyName != "fileData")
             {
-                if (!(propertyName == "currentPosition"))
+                if (propertyName != "currentPosition")
                 {
                     if (propertyName == "zoomIncrement")
                     {
@@ -178,7 +171,7 @@ namespace QuaroTia.Views.UserControls
         {
             if (locations == null || locations.Count < 1)
                 return;
-            int num = 0;
+            int noFixCount = 0;
             LocationCollection list = new LocationCollection();
             foreach (LocationData locationData in locations)
             {
@@ -188,7 +181,7 @@ namespace QuaroTia.Views.UserControls
                     list.Add(new Microsoft.Maps.MapControl.WPF.Location(locationData.Lat.Value, locationData.Lon.Value));
                     continue;
                 }
-                ++num;
+                ++noFixCount;
                 if (list.Count > 1)
                 {
                     SetPolylineInternal(list);
@@ -196,7 +189,7 @@ namespace QuaroTia.Views.UserControls
                 }
             }
             // If every point lacks a fix, the map is hidden instead of drawing an empty line.
-            if (num == locations.Count)
+            if (noFixCount == locations.Count)
             {
                 browser.Visibility = Visibility.Hidden;
             }
@@ -217,9 +210,7 @@ namespace QuaroTia.Views.UserControls
             // Fits the view to this run, then zooms out one level to leave a margin around it.
             LocationRect locationRect = new LocationRect(list);
             browser.SetView(locationRect);
-            Microsoft.Maps.MapControl.WPF.Map map = this.browser;
-            double num = map.ZoomLevel;
-            map.ZoomLevel = num - 1.0;
+            browser.ZoomLevel -= 1.0;
             this.browser.Visibility = Visibility.Visible;
         }                 // ポリライン設定
         /// <summary>
@@ -242,11 +233,11 @@ namespace QuaroTia.Views.UserControls
                     collection.Add(new Microsoft.Maps.MapControl.WPF.Location(locationData.Lat.Value, locationData.Lon.Value));
                     continue;
                 }
-                if (collection.Count<Microsoft.Maps.MapControl.WPF.Location>() > 1)
+                if (collection.Count > 1)
                     locationCollectionList.Add(collection);
                 collection = new LocationCollection();
             }
-            if (collection.Count<Microsoft.Maps.MapControl.WPF.Location>() > 1)
+            if (collection.Count > 1)
                 locationCollectionList.Add(collection);
             foreach (LocationCollection list in locationCollectionList)
             {
@@ -282,16 +273,16 @@ namespace QuaroTia.Views.UserControls
             _polylineFilePaths.Add(fileData.FilePath);
         }            // ポリライン追加
         /// <summary>
-        /// FileType 1 is the value the player opens as a photo. Locations from all files are joined
-        /// into one list, so consecutive routes connect end to start unless a point without a fix
-        /// lies between them. Files without locations are still marked as drawn.
+        /// Pictures are left out. Locations from all other files are joined into one list, so
+        /// consecutive routes connect end to start unless a point without a fix lies between them.
+        /// Files without locations are still marked as drawn.
         /// </summary>
         private void AddPolyLines(FileData[] datas)
         {
             List<LocationData> locations = new List<LocationData>();
             foreach (FileData fileData in datas)
             {
-                if ((fileData.FileType != 1) && (!_polylineFilePaths.Contains(fileData.FilePath)))
+                if ((fileData.FileType != (int)FileType.PICTURE) && (!_polylineFilePaths.Contains(fileData.FilePath)))
                 {
                     if (fileData.Locations != null)
                         locations.AddRange(fileData.Locations);
@@ -303,20 +294,20 @@ namespace QuaroTia.Views.UserControls
         private void ShowLocationRect(FileData[] fileDatas)
         {
             // An empty array returns without touching visibility.
-            if (fileDatas.Count<FileData>() == 0)
+            if (fileDatas.Length == 0)
                 return;
-            int num1 = 0;
+            int movieCount = 0;
             List<LocationData> locations = new List<LocationData>();
             foreach (FileData fileData in fileDatas)
             {
-                if (fileData.Locations != null && fileData.Locations.Count<LocationData>() > 0)
+                if (fileData.Locations != null && fileData.Locations.Count > 0)
                     locations.AddRange(fileData.Locations);
-                if (fileData.FileType == 0)
-                    ++num1;
+                if (fileData.FileType == (int)FileType.MOVIE)
+                    ++movieCount;
             }
-            // If any file is a movie (FileType 0), the view fits all files' locations; otherwise
-            // it fits only the first file's.
-            if (num1 > 0)
+            // If any file is a movie, the view fits all files' locations; otherwise it fits only
+            // the first file's.
+            if (movieCount > 0)
                 ShowLocationRect(locations);
             else
                 ShowLocationRect(fileDatas[0].Locations);
@@ -328,45 +319,21 @@ namespace QuaroTia.Views.UserControls
         /// </summary>
         private void ShowLocationRect(List<LocationData> locations)
         {
-            Microsoft.Maps.MapControl.WPF.LocationCollection list = new Microsoft.Maps.MapControl.WPF.LocationCollection();
+            LocationCollection list = new LocationCollection();
             if (locations != null && locations.Count > 0)
             {
                 foreach (LocationData locationData in locations)
                 {
-                    double? nullable1 = locationData.Lat;
-                    if (nullable1.HasValue)
-                    {
-                        nullable1 = locationData.Lon;
-                        if (nullable1.HasValue)
-                        {
-                            nullable1 = locationData.Lat;
-                            double num1 = 0.0;
-                            if (!(nullable1.GetValueOrDefault() == num1 && nullable1.HasValue))
-                            {
-                                nullable1 = locationData.Lon;
-                                num1 = 0.0;
-                                if (!(nullable1.GetValueOrDefault() == num1 && nullable1.HasValue))
-                                {
-                                    Microsoft.Maps.MapControl.WPF.LocationCollection locationCollection = list;
-                                    double? nullable2 = locationData.Lat;
-                                    double latitude = nullable2.Value;
-                                    nullable2 = locationData.Lon;
-                                    double longitude = nullable2.Value;
-                                    Microsoft.Maps.MapControl.WPF.Location location = new Microsoft.Maps.MapControl.WPF.Location(latitude, longitude);
-                                    locationCollection.Add(location);
-                                }
-                            }
-                        }
-                    }
+                    if (locationData.Lat.HasValue && locationData.Lon.HasValue
+                        && locationData.Lat.Value != 0.0 && locationData.Lon.Value != 0.0)
+                        list.Add(new Microsoft.Maps.MapControl.WPF.Location(locationData.Lat.Value, locationData.Lon.Value));
                 }
             }
-            if (list.Count<Microsoft.Maps.MapControl.WPF.Location>() > 0)
+            if (list.Count > 0)
             {
                 LocationRect locationRect = new LocationRect(list);
                 this.browser.SetView(locationRect);
-                Microsoft.Maps.MapControl.WPF.Map browser = this.browser;
-                double num = browser.ZoomLevel;
-                browser.ZoomLevel = num - 1.0;
+                this.browser.ZoomLevel -= 1.0;
                 this.browser.Visibility = Visibility.Visible;
             }
             else
