@@ -63,13 +63,13 @@ namespace QuaroTia.Views.UserControls
             if (Player != null)
                 return false;
 
-            double x = WindowHostElement.RenderSize.Width;
-            double y = WindowHostElement.RenderSize.Height;
+            double width = WindowHostElement.RenderSize.Width;
+            double height = WindowHostElement.RenderSize.Height;
             // The rectangle takes the parent window's position and the host element's size.
-            Int32Rect rect = new Int32Rect((int)ParentWindow.Left, (int)ParentWindow.Top, (int)x, (int)y);
+            Int32Rect rect = new Int32Rect((int)ParentWindow.Left, (int)ParentWindow.Top, (int)width, (int)height);
             Player = DActionPlayer.SharedInstance();
-            bool r = Player.initialize(ParentWindow, WindowHostElement, rect);
-            if (r)
+            bool initialized = Player.initialize(ParentWindow, WindowHostElement, rect);
+            if (initialized)
             {
                 // Handlers are attached only when initialization succeeds.
                 if (handler != null)
@@ -80,7 +80,7 @@ namespace QuaroTia.Views.UserControls
                 Player.UpdateDisplaySpeedFormatSettings((DisplaySpeedFormatType)Properties.Settings.Default.DisplaySpeedFormatType);
                 SetPlayerWindow();
             }
-            return r;
+            return initialized;
         }       // プレイヤー 生成
 
         /// <summary>
@@ -132,13 +132,13 @@ namespace QuaroTia.Views.UserControls
                 vm.Player = Player;
 
                 FileType fileType = FileType.Unknown;
-                if (vm.FileData.FileType == 0)
+                if (vm.FileData.FileType == (int)Common.FileType.MOVIE)
                     fileType = FileType.Movie;
-                else if (vm.FileData.FileType == 1)
+                else if (vm.FileData.FileType == (int)Common.FileType.PICTURE)
                     fileType = FileType.Photo;
 
-                // MovieType 1 isn't opened. Recording the path still stops size-change repaints.
-                if(vm.FileData.MovieType == 1)
+                // A front video isn't opened. Recording the path still stops size-change repaints.
+                if(vm.FileData.MovieType == (int)MovieType.Front)
                 {
                     Player.setVisibility(false);
                     Player.currentFilePath = filePath;
@@ -146,13 +146,13 @@ namespace QuaroTia.Views.UserControls
                 }
 
                 DActionPlayer.OpenResultCode openResultCode = Player.setFile(filePath, fileType, vm.PlayWhenOpened);
-                // Opening refused during recording gets its own message; any other non-zero code
-                // gets the generic one.
+                // Opening refused during recording gets its own message; any other error gets the
+                // generic one.
                 if (openResultCode == DActionPlayer.OpenResultCode.InProcessRecording)
                 {
                     ShowErrorMessage("録画中のため処理できません。");
                 }
-                else if (openResultCode != 0)
+                else if (openResultCode != DActionPlayer.OpenResultCode.NoError)
                 {
                     ShowErrorMessage(Properties.Languages.ErrorUnexpectedMessage);
                 }
@@ -168,8 +168,7 @@ namespace QuaroTia.Views.UserControls
 
         private void Vm_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            string propertyName = e.PropertyName;
-            if (!(propertyName == "IsRecording"))
+            if (e.PropertyName != "IsRecording")
             {
                 return;
             }
@@ -241,13 +240,13 @@ namespace QuaroTia.Views.UserControls
 
             for (int i = 0; i < childrenCount; ++i)
             {
-                DependencyObject targetElement1 = VisualTreeHelper.GetChild(targetElement, i);
-                if (targetElement1 is Thumb)
+                DependencyObject child = VisualTreeHelper.GetChild(targetElement, i);
+                if (child is Thumb)
                 {
-                    this._thumb = targetElement1 as Thumb;
+                    this._thumb = child as Thumb;
                     return true;
                 }
-                if (GetThumb(targetElement1))
+                if (GetThumb(child))
                     return true;
             }
             return false;
