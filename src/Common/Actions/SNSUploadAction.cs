@@ -125,7 +125,7 @@ namespace QuaroTia.Common.Actions
 
         private void OnOAuthCompleted(object sender, EventArgs e)
         {
-            OAuthEventArgs args = (OAuthEventArgs)((object)e);
+            OAuthEventArgs args = (OAuthEventArgs)e;
             if(!args.Succeeded || args.exception != null)
             {
                 if (sender.GetType().Equals(typeof(YouTubeUpLoader)))
@@ -302,7 +302,7 @@ namespace QuaroTia.Common.Actions
 
         private void OnUploading(object sender, EventArgs e)
         {
-            UploadEventArgs args = (UploadEventArgs)((object)e);
+            UploadEventArgs args = (UploadEventArgs)e;
             int progress = 0;
             if(this.UploadFileTotalSize != 0)
             {
@@ -320,7 +320,7 @@ namespace QuaroTia.Common.Actions
         {
             this.cTokenSource = null;
             this.DeleteTmpFiles();
-            UploadEventArgs args = (UploadEventArgs)((object)e);
+            UploadEventArgs args = (UploadEventArgs)e;
             this.Dispatcher.InvokeAsync(() =>
             {
                 // A cancelled upload (TaskCanceledException derives from OperationCanceledException)

@@ -36,7 +36,7 @@ namespace QuaroTia.Common.Actions {
 
         private void OnRevokeCompleted(object sender, EventArgs e)
         {
-            RevokeEventArgs args = (RevokeEventArgs)((object)e);
+            RevokeEventArgs args = (RevokeEventArgs)e;
             if (args.Succeeded && args.exception == null)
             {
                 this.DisplayInfoMessage(Properties.Languages.SNSDialogMessageSignOutCompleted);
@@ -49,7 +49,7 @@ namespace QuaroTia.Common.Actions {
 
         private void OnOAuthCompleted(object sender, EventArgs e)
         {
-            OAuthEventArgs args = (OAuthEventArgs)((object)e);
+            OAuthEventArgs args = (OAuthEventArgs)e;
             if (!args.Succeeded || args.exception != null)
             {
                 this.DisplayErrorMessage(Properties.Languages.ErrorMessageYoutubeOAuthFailed);

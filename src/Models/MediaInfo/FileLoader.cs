@@ -76,7 +76,7 @@ namespace QuaroTia.Models.MediaInfo {
             if (files != null) {
                 // Files of this folder are appended after all subfolder results, so the list is
                 // not in path order until a caller sorts it.
-                filePaths.AddRange(files.Select(f => f).ToList());
+                filePaths.AddRange(files);
             }
             return filePaths;
         }
@@ -94,12 +94,12 @@ namespace QuaroTia.Models.MediaInfo {
             try {
                 var tempStrList = GetFilesRecursively(path);
                 /* VIDEOファイルと、LOGファイルを振り分ける。 */
-                var movFileNames = tempStrList.Where(x => Path.GetFileName(x).EndsWith(MovExtention, StringComparison.OrdinalIgnoreCase)).OrderBy(x => x).Select(x => x).ToList();
+                var movFileNames = tempStrList.Where(x => Path.GetFileName(x).EndsWith(MovExtention, StringComparison.OrdinalIgnoreCase)).OrderBy(x => x).ToList();
                 var logFilePaths = tempStrList.Where(x => Path.GetFileName(x).EndsWith(LogExtention, StringComparison.OrdinalIgnoreCase)).ToList();
                 var jpgFileNames = tempStrList.Where(x => Path.GetFileName(x).EndsWith(JpgExtention, StringComparison.OrdinalIgnoreCase)).ToList();
 
                 if (cToken != null) {
-                    (cToken as CancellationToken?).Value.ThrowIfCancellationRequested();
+                    cToken.Value.ThrowIfCancellationRequested();
                 }
 
                 List<string> logMsgMovie;
@@ -243,7 +243,7 @@ namespace QuaroTia.Models.MediaInfo {
                 result.Add(fileData);
 
                 if (cToken != null) {
-                    (cToken as CancellationToken?).Value.ThrowIfCancellationRequested();
+                    cToken.Value.ThrowIfCancellationRequested();
                 }
             }
 
@@ -342,7 +342,7 @@ namespace QuaroTia.Models.MediaInfo {
 
                 result.Add(fileData);
                 if (cToken != null) {
-                    (cToken as CancellationToken?).Value.ThrowIfCancellationRequested();
+                    cToken.Value.ThrowIfCancellationRequested();
                 }
             }
 
@@ -509,42 +509,42 @@ namespace QuaroTia.Models.MediaInfo {
             double timeSec = 0;
             using (Bitmap bitmap = new Bitmap(path)) {
                 foreach (var item in bitmap.PropertyItems) {
-                    if ((int)item.Id == (int)ExifPropertyTagId.ImageDescription && (int)item.Type == (int)ExifValueType.ASCII) {
+                    if (item.Id == (int)ExifPropertyTagId.ImageDescription && item.Type == (int)ExifValueType.ASCII) {
                         string title = ParseExifASCIIValue(item.Value);
                         exif.Title = title;
                     }
-                    else if ((int)item.Id == (int)ExifPropertyTagId.GPSLatitudeRef && (int)item.Type == (int)ExifValueType.ASCII) {
+                    else if (item.Id == (int)ExifPropertyTagId.GPSLatitudeRef && item.Type == (int)ExifValueType.ASCII) {
                         string latStr = ParseExifASCIIValue(item.Value);
                         exif.LatDir = latStr;
                     }
-                    else if ((int)item.Id == (int)ExifPropertyTagId.GPSLatitude && (int)item.Type == (int)ExifValueType.Rational) {
+                    else if (item.Id == (int)ExifPropertyTagId.GPSLatitude && item.Type == (int)ExifValueType.Rational) {
                         double lat = ParseExifLocationValue(item.Value, item.Len);
                         exif.Lat = lat;
                     }
-                    else if ((int)item.Id == (int)ExifPropertyTagId.GPSLongitudeRef && (int)item.Type == (int)ExifValueType.ASCII) {
+                    else if (item.Id == (int)ExifPropertyTagId.GPSLongitudeRef && item.Type == (int)ExifValueType.ASCII) {
                         string lonRef = ParseExifASCIIValue(item.Value);
                         exif.LonDir = lonRef;
                     }
-                    else if ((int)item.Id == (int)ExifPropertyTagId.GPSLongitude && (int)item.Type == (int)ExifValueType.Rational) {
+                    else if (item.Id == (int)ExifPropertyTagId.GPSLongitude && item.Type == (int)ExifValueType.Rational) {
                         double lon = ParseExifLocationValue(item.Value, item.Len);
                         exif.Lon = lon;
                     }
-                    else if ((int)item.Id == (int)ExifPropertyTagId.GPSTimeStamp && (int)item.Type == (int)ExifValueType.Rational) {
+                    else if (item.Id == (int)ExifPropertyTagId.GPSTimeStamp && item.Type == (int)ExifValueType.Rational) {
                         timeSec = ParseExifTimeValue(item.Value, item.Len);
                     }
-                    else if ((int)item.Id == (int)ExifPropertyTagId.GPSSpeed && (int)item.Type == (int)ExifValueType.Rational) {
+                    else if (item.Id == (int)ExifPropertyTagId.GPSSpeed && item.Type == (int)ExifValueType.Rational) {
                         double speed = ParseExifSingleRationalValue(item.Value);
                         exif.Speed = speed;
                     }
-                    else if ((int)item.Id == (int)ExifPropertyTagId.GPSDateStamp && (int)item.Type == (int)ExifValueType.ASCII) {
+                    else if (item.Id == (int)ExifPropertyTagId.GPSDateStamp && item.Type == (int)ExifValueType.ASCII) {
                         dateStr = ParseExifASCIIValue(item.Value);
                     }
-                    else if ((int)item.Id == (int)ExifPropertyTagId.DateTime) {
+                    else if (item.Id == (int)ExifPropertyTagId.DateTime) {
                         // Only the first 19 bytes are read, which is the length of the "yyyy:MM:dd
                         // HH:mm:ss" form parsed below.
                         timeStr = ReadExifStringField(item.Value, 19);
                     }
-                    else if ((int)item.Id == (int)ExifPropertyTagId.MakerNote) {
+                    else if (item.Id == (int)ExifPropertyTagId.MakerNote) {
                         // Maker note values are read at fixed byte offsets in the machine's byte
                         // order; a maker note shorter than 254 bytes throws, and the picture is
                         // then reported and not loaded.
