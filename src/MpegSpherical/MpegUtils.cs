@@ -136,13 +136,13 @@ namespace MpegSpherical
             }
 
             // The offsets follow the version-0 tkhd layout, counted from the start of the box.
-            int height = BitConverter.ToInt32(read(tkhdPosition + 4 + 80, 4).Reverse().ToArray(), 0);
+            int width = BitConverter.ToInt32(read(tkhdPosition + 4 + 80, 4).Reverse().ToArray(), 0);
             // Shifting right by 16 drops the fraction of the 16.16 value, e.g. 0x07800000 becomes
             // 1920.
-            int width =  BitConverter.ToInt32(read(tkhdPosition + 4 + 80 + 4, 4).Reverse().ToArray(), 0) >> 16;
+            int height =  BitConverter.ToInt32(read(tkhdPosition + 4 + 80 + 4, 4).Reverse().ToArray(), 0) >> 16;
             fileStream.Close();
 
-            return width;
+            return height;
         }
 
         /// <summary>
@@ -334,8 +334,8 @@ namespace MpegSpherical
                 // read tags
                 location += length;
                 location += 4; // TAG, box size なし
-                long volume = BitConverter.ToInt32(getBytes(data, location, length = 4).Reverse().ToArray(), 0);
-                result.startTime = volume;
+                long startTime = BitConverter.ToInt32(getBytes(data, location, length = 4).Reverse().ToArray(), 0);
+                result.startTime = startTime;
 
                 location += length;
                 long recKind = BitConverter.ToInt32(getBytes(data, location, length = 4).Reverse().ToArray(), 0);

@@ -516,9 +516,9 @@ namespace QuaroTia.Player
             screenshotStatus = ScreenshotStatus.InProgress;
             
             long hnsPosition;
-            long hnsDuration;
+            long hnsPositionInFile;
             uint unFileIndex;
-            PlayerNative.DActionPlayerGetPosition(_playerPtr, out hnsPosition, out unFileIndex, out hnsDuration);
+            PlayerNative.DActionPlayerGetPosition(_playerPtr, out hnsPosition, out unFileIndex, out hnsPositionInFile);
 
             string displayTitle = _dataSource.DisplayTitleAtIndex((int)unFileIndex);
             FileData fileData = _dataSource.GetFileDataAtIndex((int)unFileIndex);
@@ -530,19 +530,19 @@ namespace QuaroTia.Player
             DateTime epochStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             var epochDiff = (fileData.RecDate.Value - epochStart).TotalSeconds;
             ulong epoch = (ulong)epochDiff;
-            // The speed is looked up by whole seconds of the duration value returned with the
-            // position. For example, 25,000,000 gives index 2. An index equal to the count uses
-            // the last entry, and a missing speed or an index past the end gives -1.
+            // The speed is looked up by whole seconds of the position in the file. For example,
+            // 25,000,000 gives index 2. An index equal to the count uses the last entry, and a
+            // missing speed or an index past the end gives -1.
             if(fileData.Locations!=null && fileData.Locations.Count > 0)
             {
                 var locations = fileData.Locations;
-                var seconds = (int)(hnsDuration / 10000000);
+                var seconds = (int)(hnsPositionInFile / 10000000);
                 if (seconds < locations.Count) speed = (locations[seconds].Speed == null ? -1 : (float)locations[seconds].Speed);
                 else if (seconds == locations.Count) speed = locations[locations.Count - 1].Speed == null ? -1 : (float)locations[locations.Count - 1].Speed;
                 else speed = -1;
             }
 
-            bool result = PlayerNative.DActionPlayerTakeScreenshot(_playerPtr, (long)hnsDuration, (uint)unFileIndex, _titleLabelEnabled, _timeLabelEnabled, (_speedLabelEnabled && fileData.FileType == (byte)FileType.Movie), displayTitle, epoch, speed);
+            bool result = PlayerNative.DActionPlayerTakeScreenshot(_playerPtr, hnsPositionInFile, unFileIndex, _titleLabelEnabled, _timeLabelEnabled, (_speedLabelEnabled && fileData.FileType == (byte)FileType.Movie), displayTitle, epoch, speed);
             if (!result)
             {
                 // A refused request gets no completion callback, so the failure is published here.
@@ -681,9 +681,9 @@ namespace QuaroTia.Player
 
             // Bit 0 reports full-HD encoding support and bit 1 reports 4K. For example, a value of
             // 3 enables both.
-            uint encodeError = PlayerNative.DActionPlayerCheckEncodingCapability(_playerPtr);
-            _encoderCapability.canEncodeFHD = ((encodeError & 1u) != 0);
-            _encoderCapability.canEncode4K = ((encodeError & 2u) != 0);
+            uint flags = PlayerNative.DActionPlayerCheckEncodingCapability(_playerPtr);
+            _encoderCapability.canEncodeFHD = ((flags & 1u) != 0);
+            _encoderCapability.canEncode4K = ((flags & 2u) != 0);
 
             bool result = true;
             _initialized = true;
@@ -838,8 +838,8 @@ namespace QuaroTia.Player
             int dw = ((int)wParam.ToInt64() >> 16);
             if (CursorPositionInside())
             {
-                bool Out = (dw > 0);
-                PlayerNative.DActionPlayerZoom(_playerPtr, (int)_tableType, Out);
+                bool zoomIn = (dw > 0);
+                PlayerNative.DActionPlayerZoom(_playerPtr, (int)_tableType, zoomIn);
                 UpdateZoomStatus();
                 return true;
             }

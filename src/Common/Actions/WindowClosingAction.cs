@@ -19,7 +19,7 @@ namespace QuaroTia.Common.Actions {
                 new UIPropertyMetadata { DefaultValue = true });
 
         /// <remarks>指定されていると、クローズキャンセルを示す</remarks>
-        public static readonly DependencyProperty IsCosingDisabledProperty =
+        public static readonly DependencyProperty IsClosingDisabledProperty =
             DependencyProperty.Register(
                 "IsClosingDisabled",
                 typeof(bool),
@@ -46,8 +46,8 @@ namespace QuaroTia.Common.Actions {
         }
 
         public bool IsClosingDisabled {
-            get { return (bool)GetValue(IsCosingDisabledProperty); }
-            set { SetValue(IsCosingDisabledProperty, value); }
+            get { return (bool)GetValue(IsClosingDisabledProperty); }
+            set { SetValue(IsClosingDisabledProperty, value); }
         }
 
         public string Title {

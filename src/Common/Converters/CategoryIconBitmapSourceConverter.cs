@@ -64,12 +64,12 @@ namespace QuaroTia.Common.Converters {
 
             // For example, GENERAL with the flag on loads "General_ON.png"; with it off,
             // "General.png".
-            string isColor = (true == isVisibleName) ? "_ON" : string.Empty;
+            string stateSuffix = (true == isVisibleName) ? "_ON" : string.Empty;
 
             // アイコンファイル名作成
             if ((fileType == FileType.NONE) && (recType == RecType.NONE)) {
                 // モード選択アイコン
-                return new BitmapImage(new Uri("pack://application:,,,/QuaroTia;component/Resources/All" + isColor + ".png"));
+                return new BitmapImage(new Uri("pack://application:,,,/QuaroTia;component/Resources/All" + stateSuffix + ".png"));
             } else if (fileType == FileType.MOVIE) {
                 // 録画データアイコン
                 switch (recType) {
@@ -77,24 +77,24 @@ namespace QuaroTia.Common.Converters {
                         // Parking mode picks its own icon for general and crash recordings; manual
                         // recordings share one icon in every mode.
                         if (cameraMode == CameraMode.PARKING) {
-                            return new BitmapImage(new Uri("pack://application:,,,/QuaroTia;component/Resources/Parking" + isColor + ".png"));
+                            return new BitmapImage(new Uri("pack://application:,,,/QuaroTia;component/Resources/Parking" + stateSuffix + ".png"));
                         } else {
-                            return new BitmapImage(new Uri("pack://application:,,,/QuaroTia;component/Resources/General" + isColor + ".png"));
+                            return new BitmapImage(new Uri("pack://application:,,,/QuaroTia;component/Resources/General" + stateSuffix + ".png"));
                         }
                     case RecType.CRASH: // 衝撃録画
                         if (cameraMode == CameraMode.PARKING) {
-                            return new BitmapImage(new Uri("pack://application:,,,/QuaroTia;component/Resources/ParkingCrash" + isColor + ".png"));
+                            return new BitmapImage(new Uri("pack://application:,,,/QuaroTia;component/Resources/ParkingCrash" + stateSuffix + ".png"));
                         } else {
-                            return new BitmapImage(new Uri("pack://application:,,,/QuaroTia;component/Resources/Crash" + isColor + ".png"));
+                            return new BitmapImage(new Uri("pack://application:,,,/QuaroTia;component/Resources/Crash" + stateSuffix + ".png"));
                         }
                     case RecType.MANUAL: // マニュアル録画
-                        return new BitmapImage(new Uri("pack://application:,,,/QuaroTia;component/Resources/Manual" + isColor + ".png"));
+                        return new BitmapImage(new Uri("pack://application:,,,/QuaroTia;component/Resources/Manual" + stateSuffix + ".png"));
                     default:
                         break;
                 }
             } else if (fileType == FileType.PICTURE) {
                 // 静止画像ファイルアイコン
-                return new BitmapImage(new Uri("pack://application:,,,/QuaroTia;component/Resources/Picture" + isColor + ".png"));
+                return new BitmapImage(new Uri("pack://application:,,,/QuaroTia;component/Resources/Picture" + stateSuffix + ".png"));
             }
 
             // This is reached by an unknown RecType for a movie, or any other combination; a null

@@ -32,13 +32,12 @@ namespace QuaroTia.Models.Connection
         /// </summary>
         public string GetParsedVersion()
         {
-            int num = this.version;
-            var digit3 = (int)Math.Floor((double)num / 10000);
-            int rest = num - digit3 * 10000;
-            var digit2 = (int)Math.Floor((double)rest / 100);
-            var digit1 = rest - digit2 * 100;
+            var major = (int)Math.Floor((double)version / 10000);
+            int rest = version - major * 10000;
+            var minor = (int)Math.Floor((double)rest / 100);
+            var patch = rest - minor * 100;
 
-            return digit3 + "." + digit2 + "." + digit1;
+            return major + "." + minor + "." + patch;
         }
 
         public string GetParsedDetail()

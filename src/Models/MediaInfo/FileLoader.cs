@@ -92,11 +92,11 @@ namespace QuaroTia.Models.MediaInfo {
             List<FileData> result = new List<FileData>();
             errorMessages = new List<string>();
             try {
-                var tempStrList = GetFilesRecursively(path);
+                var filePaths = GetFilesRecursively(path);
                 /* VIDEOファイルと、LOGファイルを振り分ける。 */
-                var movFileNames = tempStrList.Where(x => Path.GetFileName(x).EndsWith(MovExtention, StringComparison.OrdinalIgnoreCase)).OrderBy(x => x).ToList();
-                var logFilePaths = tempStrList.Where(x => Path.GetFileName(x).EndsWith(LogExtention, StringComparison.OrdinalIgnoreCase)).ToList();
-                var jpgFileNames = tempStrList.Where(x => Path.GetFileName(x).EndsWith(JpgExtention, StringComparison.OrdinalIgnoreCase)).ToList();
+                var movFileNames = filePaths.Where(x => Path.GetFileName(x).EndsWith(MovExtention, StringComparison.OrdinalIgnoreCase)).OrderBy(x => x).ToList();
+                var logFilePaths = filePaths.Where(x => Path.GetFileName(x).EndsWith(LogExtention, StringComparison.OrdinalIgnoreCase)).ToList();
+                var jpgFileNames = filePaths.Where(x => Path.GetFileName(x).EndsWith(JpgExtention, StringComparison.OrdinalIgnoreCase)).ToList();
 
                 if (cToken != null) {
                     cToken.Value.ThrowIfCancellationRequested();
@@ -549,16 +549,13 @@ namespace QuaroTia.Models.MediaInfo {
                         // order; a maker note shorter than 254 bytes throws, and the picture is
                         // then reported and not loaded.
                         var extCameraMode = BitConverter.ToInt16(item.Value, 14);
-                        int recType = BitConverter.ToInt32(item.Value, 22);
-                        exif.RecType = recType;
+                        exif.RecType = BitConverter.ToInt32(item.Value, 22);
 
                         var designatedDisplay = BitConverter.ToInt16(item.Value, 50);
-                        recType = BitConverter.ToInt32(item.Value, 58);
-                        exif.RotateType = recType;
+                        exif.RotateType = BitConverter.ToInt32(item.Value, 58);
 
                         var displayMode = BitConverter.ToInt16(item.Value, 62);
-                        recType = BitConverter.ToInt32(item.Value, 70);
-                        exif.CameraMode = recType;
+                        exif.CameraMode = BitConverter.ToInt32(item.Value, 70);
 
                         /* 埋め込まれているバイナリ配列について
                          * offset134:  配列長
@@ -781,13 +778,12 @@ namespace QuaroTia.Models.MediaInfo {
             DateTime result;
             double dateval = 0;
             if (double.TryParse(dateStr, NumberStyles.Float, CultureInfo.InvariantCulture, out dateval)) {
-                // Unlike its name, 'year' holds the first two digits of the ddmmyy value, which
-                // are the day, while 'day' holds the last two plus 2000, giving the year; so
-                // 010617 becomes 1 June 2017.
-                int year = (int)Math.Floor(dateval / 10000);
-                int month = (int)Math.Floor((dateval - year * 10000) / 100);
-                int day = (int)dateval - year * 10000 - month * 100 + 2000;
-                result = new DateTime(day, month, year);
+                // The first two digits of the ddmmyy value are the day and the last two, plus
+                // 2000, the year; so 010617 becomes 1 June 2017.
+                int day = (int)Math.Floor(dateval / 10000);
+                int month = (int)Math.Floor((dateval - day * 10000) / 100);
+                int year = (int)dateval - day * 10000 - month * 100 + 2000;
+                result = new DateTime(year, month, day);
             }
             else {
                 return null;
