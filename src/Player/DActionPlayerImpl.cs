@@ -910,7 +910,7 @@ namespace QuaroTia.Player
                     handled = OnMouseWheel(wParam);
                     break;
             }
-            return new IntPtr(0);
+            return IntPtr.Zero;
         }
 #endregion
 

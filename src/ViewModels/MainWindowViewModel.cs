@@ -1002,10 +1002,10 @@ namespace QuaroTia.ViewModels
         // Displayメニューのルートフォルダ：Desktop
         public bool IsDisplayRootFolderDesktopChecked
         {
-            get { return UserSettings.GetRootFolderShowFlg() == 0; }
+            get { return UserSettings.GetRootFolderShowFlg() == (int)DisplayRootFolder.DESKTOP; }
             set
             {
-                UserSettings.SetRootFolderShowFlg(0);
+                UserSettings.SetRootFolderShowFlg((int)DisplayRootFolder.DESKTOP);
             }
         }
         #endregion
@@ -1015,10 +1015,10 @@ namespace QuaroTia.ViewModels
         // Displayメニューのルートフォルダ：MyComputer
         public bool IsDisplayRootFolderMyComputerChecked
         {
-            get { return UserSettings.GetRootFolderShowFlg() == 1; }
+            get { return UserSettings.GetRootFolderShowFlg() == (int)DisplayRootFolder.MYCOMPUTER; }
             set
             {
-                UserSettings.SetRootFolderShowFlg(1);
+                UserSettings.SetRootFolderShowFlg((int)DisplayRootFolder.MYCOMPUTER);
             }
         }
         #endregion
@@ -1473,12 +1473,12 @@ namespace QuaroTia.ViewModels
                 return DefaultCategories;
             }
             // Movie categories are keyed by RecType and by parking versus non-parking. Every
-            // non-parking mode collapses to -1 so that it joins the templates whose Mode is
-            // CameraMode.NONE. Only FileType 0 rows with a RecType are counted.
+            // non-parking mode collapses to NONE so that it joins the templates whose Mode is
+            // CameraMode.NONE. Only movie rows with a RecType are counted.
             var distinct = files
-                .Where(x => x.RecType != (int)RecType.NONE && x.FileType == 0)
+                .Where(x => x.RecType != (int)RecType.NONE && x.FileType == (int)FileType.MOVIE)
                 .OrderBy(x => x.RecType)
-                .Select(x => new { RecType = x.RecType, CameraMode = x.CameraMode == (int)CameraMode.PARKING ? 1 : -1 })
+                .Select(x => new { RecType = x.RecType, CameraMode = x.CameraMode == (int)CameraMode.PARKING ? (int)CameraMode.PARKING : (int)CameraMode.NONE })
                 .Distinct();
 
             var picture = files

@@ -468,8 +468,8 @@ namespace QuaroTia.Models.DataBase
 
         /// <summary>
         /// Pass -1 to any argument to skip that filter. cameraMode is only looked at when recType
-        /// is not -1. cameraMode -1 then means "anything except mode 1", cameraMode 1 means only
-        /// mode 1, and any other value matches nothing.
+        /// is not -1. cameraMode -1 then means "anything except parking", cameraMode PARKING means
+        /// only parking, and any other value matches nothing.
         /// </summary>
         public static List<FileData> FindFiles(int fileType, int recType, int cameraMode)
         {
@@ -480,7 +480,8 @@ namespace QuaroTia.Models.DataBase
                 var query = context.GetTable<FileData>()
                     .Where(x => (fileType == -1 || x.FileType == fileType)
                     && (recType == -1 || x.RecType == recType)
-                    && (recType == -1 || (cameraMode == -1 && x.CameraMode != 1) || (cameraMode == 1 && x.CameraMode == 1)));
+                    && (recType == -1 || (cameraMode == -1 && x.CameraMode != (int)CameraMode.PARKING)
+                        || (cameraMode == (int)CameraMode.PARKING && x.CameraMode == (int)CameraMode.PARKING)));
 
                 result = query.ToList();
             });
