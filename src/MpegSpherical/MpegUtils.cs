@@ -91,7 +91,7 @@ namespace MpegSpherical
 
             // Converts timescale units to milliseconds, e.g. duration 7200 at timescale 600 gives
             // 12000.
-            return (long)((double)duration / (double)timescale * (double)1000);
+            return (long)((double)duration / timescale * 1000);
         }
 
         /// <summary>
@@ -524,7 +524,7 @@ namespace MpegSpherical
                     return -1;
                 }
 
-                location += (int)boxSize;
+                location += boxSize;
             }
 
             return -1;

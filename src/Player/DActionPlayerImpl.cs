@@ -578,7 +578,7 @@ namespace QuaroTia.Player
             // Milliseconds become 100-nanosecond units, for example 2000 becomes 20,000,000.
             long hnsPosition = _msCurrentPosition * 10000;
 
-            long result = PlayerNative.DActionPlayerScreenRecordingStartCapture(_playerPtr, (long)hnsPosition, _timeLabelEnabled, (_speedLabelEnabled && fileData.FileType == (byte)FileType.Movie), _titleLabelEnabled, OutputWidth, OutputHeight);
+            long result = PlayerNative.DActionPlayerScreenRecordingStartCapture(_playerPtr, hnsPosition, _timeLabelEnabled, (_speedLabelEnabled && fileData.FileType == (byte)FileType.Movie), _titleLabelEnabled, OutputWidth, OutputHeight);
             // A zero result means capture started. Only then does the status move to
             // InProgressRecording.
             if (result == 0)
@@ -685,10 +685,9 @@ namespace QuaroTia.Player
             _encoderCapability.canEncodeFHD = ((flags & 1u) != 0);
             _encoderCapability.canEncode4K = ((flags & 2u) != 0);
 
-            bool result = true;
             _initialized = true;
 
-            return result;
+            return true;
         }
 
         public override void finalize()
