@@ -17,7 +17,7 @@ namespace QuaroTia.Player
             _hwnd = hwnd;
         }
 
-        public IntPtr HwndHost
+        public IntPtr Hwnd
         {
             get { return _hwnd; }
         }

@@ -889,7 +889,7 @@ namespace QuaroTia.Player
                     OnLButtonDown(lParam);
                     // Capture keeps mouse-move and button-up messages coming while the user drags
                     // outside the window.
-                    ClassWin32.SetCapture(_classWin32.HwndHost);//For dragging over the control
+                    ClassWin32.SetCapture(_classWin32.Hwnd);//For dragging over the control
                     handled = true;
                     break;
                 case WM_MOUSEMOVE:

@@ -392,8 +392,7 @@ namespace QuaroTia.ViewModels
         /// </summary>
         private string getCurrentTitleText()
         {
-            var title = _PlayerViewModel?.Title;
-            return (title != null) ? title : null;
+            return _PlayerViewModel?.Title;
         }
 
         /// <summary>
@@ -1572,17 +1571,17 @@ namespace QuaroTia.ViewModels
             }
             // The first movie per RNONumber in time order represents each group. Pictures are
             // appended ungrouped.
-            var group1 = (from a in _AllFiles
-                          where a.FileType == (int)FileType.MOVIE
-                          orderby a.RecTimeForSort
-                          group a by a.RNONumber into x
-                          select x.First()).ToList();
+            var groupHeads = (from a in _AllFiles
+                              where a.FileType == (int)FileType.MOVIE
+                              orderby a.RecTimeForSort
+                              group a by a.RNONumber into x
+                              select x.First()).ToList();
 
-            var group2 = (from a in _AllFiles
-                          where a.FileType == (int)FileType.PICTURE
-                          select a).ToList();
+            var pictures = (from a in _AllFiles
+                            where a.FileType == (int)FileType.PICTURE
+                            select a).ToList();
 
-            return group1.Concat(group2).ToList();
+            return groupHeads.Concat(pictures).ToList();
         }
         #region FileData関連メソッド
 
